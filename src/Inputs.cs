@@ -1,0 +1,10 @@
+using static Zen.Lib.Controls;
+
+namespace ZenConstruction;
+
+internal static class Inputs
+{
+    /// <summary>Press: hammer in hand or away; hold: repair tool and back.</summary>
+    public static readonly ActionString Build = new("Build");
+    public static readonly ActionString Repair = new("Repair");
+}
