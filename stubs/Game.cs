@@ -140,7 +140,7 @@ public class Player : Humanoid
         GameObject hovering = m_hovering;
         Piece piece = hovering ? hovering.transform.GetComponentInParent<Piece>() : null;
         if (!piece || !m_buildPieces) { return; }
-        SetSelectedPiece(new Vector2Int(m_buildPieces.m_pieces.FindIndex(p => p.name == Utils.GetPrefabName(piece.gameObject)), 0));
+        SetSelectedPiece(new Vector2Int(m_buildPieces.m_pieces.Select(p => p.name).ToList().IndexOf(Utils.GetPrefabName(piece.gameObject)), 0));
         m_placeRotation = Mathf.RoundToInt(piece.transform.rotation.eulerAngles.y / m_placeRotationDegrees);
     }
 
