@@ -12,6 +12,6 @@ internal static class ToolEquip
             return;
         }
 
-        player.EquipItem(hammer);
+        player.QueueEquipAction(hammer);
     }
 }

@@ -90,12 +90,26 @@ public class Player : Humanoid
     public bool m_noPlacementCost;
     public bool m_altPlace;
     IDoodadController m_doodadController;
+    ItemDrop.ItemData m_queuedEquip;
+    float m_queuedAt;
 
     public void Awake() { }
 
     void Update()
     {
+        if (m_queuedEquip != null && Time.time - m_queuedAt >= 0.3f)
+        {
+            EquipItem(m_queuedEquip);
+            m_queuedEquip = null;
+        }
         if (m_buildPieces) { UpdatePlacementGhost(false); }
+    }
+
+    /// <summary>The player's own equipping takes a moment before the item is in hand.</summary>
+    public void QueueEquipAction(ItemDrop.ItemData item)
+    {
+        m_queuedEquip = item;
+        m_queuedAt = Time.time;
     }
 
     public bool AlternativePlacementActive => m_altPlace;
@@ -608,7 +622,12 @@ public static class ZInput
         m_buttons.TryGetValue(name, out var b) ? b : (false, -1, -1, float.MinValue);
 
     public static void Press(string name) => m_buttons[name] = (true, Time.frameCount, -1, Time.time);
-    public static void Release(string name) => m_buttons[name] = Get(name) with { Held = false, Up = Time.frameCount };
+    /// <summary>A button reset while held is not reported released.</summary>
+    public static void Release(string name)
+    {
+        if (Get(name).Held) { m_buttons[name] = Get(name) with { Held = false, Up = Time.frameCount }; }
+    }
+
     public static bool IsGamepadActive() => m_gamepadActive;
     public static bool GetButton(string name) => Get(name).Held;
     public static bool GetButtonDown(string name) => Get(name).Down == Time.frameCount;

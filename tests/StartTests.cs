@@ -27,6 +27,10 @@ public class StartTests : World
 
         var hammer = Give("Hammer");
         Frame("Build");
+        Frame();
+        Frame();
+        Frame();
+        Frame();
         Assert.Same(hammer, Player.RightItem);
     }
 }
