@@ -148,7 +148,8 @@ public class Player : Humanoid
         SetupPlacementGhost();
     }
 
-    /// <summary>Copies the piece the player points at: selects it and takes its turn in steps.</summary>
+    /// <summary>Copies the piece the player points at: selects it and takes its turn in steps. The copied
+    /// Piece is local 1, as the plug-in's patch reads it.</summary>
     public void CopyPiece()
     {
         GameObject hovering = m_hovering;
@@ -168,7 +169,8 @@ public class Player : Humanoid
         m_placementGhost = Instantiate(piece.gameObject, transform.position, Quaternion.identity);
     }
 
-    /// <summary>The ghost goes where the player points; the status says whether it may be placed there.</summary>
+    /// <summary>The ghost goes where the player points; the status says whether it may be placed there.
+    /// Locals 4, 5 and 6 are the normal, piece and heightmap that the plug-in's patch reads.</summary>
     public void UpdatePlacementGhost(bool flashGuardStone)
     {
         GameObject ghost = m_placementGhost;
