@@ -156,9 +156,9 @@ internal static class BuildRotation
         {
             var rotationAngle = piece.transform.rotation.eulerAngles.y;
             var config = FindRotationConfigFromAngle(rotationAngle);
-            // When no entry fits, or the matching entry is already selected, nothing is reapplied
-            // and no message is shown.
-            if (config == default || config.Index == _currentIndex) { return; }
+            // When no entry fits, or the matching entry is already selected and its step set, nothing
+            // is reapplied and no message is shown.
+            if (config == default || config.Index == _currentIndex && config.AnglePerSegment == player.m_placeRotationDegrees) { return; }
 
             SetBuildRotation(player, config);
         }

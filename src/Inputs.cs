@@ -4,7 +4,8 @@ namespace ZenConstruction;
 
 internal static class Inputs
 {
-    /// <summary>Press: hammer in hand or away; hold: repair tool and back.</summary>
+    /// <summary>Press: hammer in hand or away.</summary>
     public static readonly ActionString Build = new("Build");
+    /// <summary>Hold: repair tool and back.</summary>
     public static readonly ActionString Repair = new("Repair");
 }

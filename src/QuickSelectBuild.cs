@@ -52,7 +52,7 @@ static class QuickSelectBuild
 
     if (ZInput.IsGamepadActive() && Hud.IsPieceSelectionVisible()) return;
 
-    if (!IsButtonHeld(Inputs.Build)) return;
+    if (!IsButtonHeld(Inputs.Repair)) return;
 
     ToggleRepairTool();
   }
@@ -131,7 +131,7 @@ static class QuickSelectBuild
   static void Player_Awake(Player __instance)
   {
     // A player spawned holding the hammer starts on the repair tool.
-    if (IsUsingHammer)
+    if (__instance.IsUsing("Hammer"))
     {
       __instance.SelectRepairTool();
       __instance.HideHandItems(false, true);

@@ -37,8 +37,8 @@ public class Game : MonoBehaviour
             player.m_buildPieces = before.m_buildPieces;
             Destroy(before.gameObject);
         }
-        Player.m_localPlayer = player;
         go.SetActive(true);
+        Player.m_localPlayer = player;
         return player;
     }
 }

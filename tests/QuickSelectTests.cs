@@ -5,11 +5,11 @@ namespace Tests;
 
 public class QuickSelectTests : World
 {
-    static void Hold()
+    static void Hold(string button)
     {
-        ZInput.Press("Build");
+        ZInput.Press(button);
         for (var i = 0; i < 10; i++) { PlayerLoop.RunFrame(); }
-        ZInput.Release("Build");
+        ZInput.Release(button);
         Frame();
     }
 
@@ -45,19 +45,21 @@ public class QuickSelectTests : World
     }
 
     [Fact]
-    public void HoldingSelectsTheRepairToolAndHoldingAgainRestoresThePieceUnlessOneWasPicked()
+    public void HoldingRepairSelectsTheRepairToolAndHoldingAgainRestoresThePieceUnlessOneWasPicked()
     {
         var hammer = Give("Hammer");
         Player.EquipItem(hammer);
         Player.SetSelectedPiece(new Vector2Int(2, 0));
-        Hold();
+        Hold("Build");
+        Assert.Equal(new Vector2Int(2, 0), Selected);
+        Hold("Repair");
         Assert.Equal(new Vector2Int(0, 0), Selected);
         Assert.Same(hammer, Player.RightItem);
-        Hold();
+        Hold("Repair");
         Assert.Equal(new Vector2Int(2, 0), Selected);
-        Hold();
+        Hold("Repair");
         Hud.instance.SelectPiece(new Vector2Int(3, 0));
-        Hold();
+        Hold("Repair");
         Assert.Equal(new Vector2Int(0, 0), Selected);
     }
 
@@ -68,7 +70,7 @@ public class QuickSelectTests : World
         Player.SetSelectedPiece(new Vector2Int(2, 0));
         ZInput.m_gamepadActive = true;
         Hud.instance.m_pieceSelectionVisible = true;
-        Hold();
+        Hold("Repair");
         Assert.Equal(new Vector2Int(2, 0), Selected);
         Assert.NotNull(Player.RightItem);
     }
@@ -79,6 +81,12 @@ public class QuickSelectTests : World
         var hammer = Give("Hammer");
         Player.EquipItem(hammer);
         Player.SetSelectedPiece(new Vector2Int(2, 0));
+        var other = new GameObject("Player");
+        other.SetActive(false);
+        var hoe = Give("Hoe");
+        other.AddComponent<Player>().EquipItem(hoe);
+        other.SetActive(true);
+        Assert.Same(hoe, other.GetComponent<Player>().RightItem);
         Game.SpawnPlayer(Vector3.zero);
         Assert.Equal(new Vector2Int(0, 0), hammer.m_shared.m_buildPieces.GetSelectedIndex());
     }

@@ -76,11 +76,12 @@ public class RotationTests : World
     [Fact]
     public void CopyKeepsTheStepWhenItsEntryIsCurrentOrNoneFits()
     {
+        Player.m_placeRotationDegrees = 90;
         Player.m_hovering = Spawn("wood_wall", Vector3.zero, 10);
         Player.CopyPiece();
         Player.m_hovering = Spawn("wood_wall", Vector3.zero, 90);
         Player.CopyPiece();
-        Assert.Equal(22.5f, Player.m_placeRotationDegrees);
+        Assert.Equal(90f, Player.m_placeRotationDegrees);
         Assert.Null(MessageHud.m_centerMessage);
     }
 
