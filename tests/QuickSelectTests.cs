@@ -13,11 +13,6 @@ public class QuickSelectTests : World
         Frame();
     }
 
-    static void Tap()
-    {
-        for (var i = 0; i < 5; i++) { Frame(i == 0 ? ["Build"] : []); }
-    }
-
     Vector2Int Selected => Player.m_buildPieces.GetSelectedIndex();
 
     [Fact]

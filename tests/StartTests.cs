@@ -26,11 +26,7 @@ public class StartTests : World
         Assert.Contains("Paved Road tool deform terrain: True", StartLog);
 
         var hammer = Give("Hammer");
-        Frame("Build");
-        Frame();
-        Frame();
-        Frame();
-        Frame();
+        Tap();
         Assert.Same(hammer, Player.RightItem);
     }
 }

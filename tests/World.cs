@@ -93,4 +93,10 @@ public abstract class World
         PlayerLoop.RunFrame();
         foreach (var b in pressed) { ZInput.Release(b); }
     }
+
+    /// <summary>Presses Build for a frame, then runs four more, long enough for the equip to finish.</summary>
+    protected static void Tap()
+    {
+        for (var i = 0; i < 5; i++) { Frame(i == 0 ? ["Build"] : []); }
+    }
 }
