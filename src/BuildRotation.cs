@@ -18,7 +18,7 @@ internal static class BuildRotation
     /// </summary>
     private readonly record struct RotationConfigEntry(int Segments, string Label, int Index)
     {
-        public readonly float AnglePerSegment => Segments == 0 ? 0 : 360f / Segments;
+        public float AnglePerSegment => Segments == 0 ? 0 : 360f / Segments;
     }
 
     /// <summary>
@@ -118,7 +118,7 @@ internal static class BuildRotation
         var index = _currentIndex + direction;
         index = index < 0
             ? configs.Count - 1
-            : index %= configs.Count;
+            : index % configs.Count;
 
         var config = configs[index];
 
@@ -169,7 +169,7 @@ internal static class BuildRotation
             new(OpCodes.Ldfld, AccessTools.DeclaredField(typeof(Player), nameof(Player.m_placeRotationDegrees)))
         };
 
-        var instruction = new CodeInstruction[]
+        var instructions = new CodeInstruction[]
         {
             new(OpCodes.Ldarg_0),
             new(OpCodes.Ldloc_1),
@@ -178,7 +178,7 @@ internal static class BuildRotation
 
         return new CodeMatcher(codes)
             .MatchStartForward(match)
-            .Insert(instruction)
+            .Insert(instructions)
             .InstructionEnumeration();
     }
 
@@ -207,8 +207,8 @@ internal static class BuildRotation
             int RandomRangeIntercept(int min, int maxExclusive)
             {
                 // Example: a 45° step gives 8, so the result falls in min..7.
-                var segmentLength = Mathf.RoundToInt(360f / Player.m_localPlayer.m_placeRotationDegrees);
-                return Random.Range(min, segmentLength);
+                var segmentCount = Mathf.RoundToInt(360f / Player.m_localPlayer.m_placeRotationDegrees);
+                return Random.Range(min, segmentCount);
             }
 
             var randomRangeMethod = AccessTools.DeclaredMethod(typeof(Random), nameof(Random.Range), new[] { typeof(int), typeof(int) });

@@ -59,13 +59,12 @@ static class BuildRotationReset
     Logger.Info("Rotate the piece to face the player");
 
     var player = Player.m_localPlayer;
-    var mvRot = GameCamera.instance.transform.rotation;
     // Adding 180° turns the piece to face back toward the camera.
-    var cameraRot = mvRot.eulerAngles.y + 180f;
-    var wallAlignment = UnityEngine.Mathf.RoundToInt(360f / player.m_placeRotationDegrees);
+    var cameraRot = GameCamera.instance.transform.rotation.eulerAngles.y + 180f;
+    var segmentCount = UnityEngine.Mathf.RoundToInt(360f / player.m_placeRotationDegrees);
     // Example: 22.5° steps give 16 positions; camera yaw 350 gives 530 / 22.5 ≈ 23.6, rounded to
     // 24, and 24 % 16 = 8.
-    var rotation = UnityEngine.Mathf.RoundToInt(cameraRot / player.m_placeRotationDegrees) % wallAlignment;
+    var rotation = UnityEngine.Mathf.RoundToInt(cameraRot / player.m_placeRotationDegrees) % segmentCount;
 
     player.m_placeRotation = rotation;
   }
