@@ -105,18 +105,18 @@ static class QuickSelectBuild
     }
 
     // Picks the highest-quality hammer that still has durability; broken hammers are ignored.
-    var usingHammer = Player.m_localPlayer.GetInventory().GetAllItems()
+    var bestHammer = Player.m_localPlayer.GetInventory().GetAllItems()
       .Where(item => item.GetPrefabName() == "Hammer" && item.m_durability > 0)
       .OrderByDescending(hammer => hammer.m_quality)
       .FirstOrDefault();
 
-    if (usingHammer == null)
+    if (bestHammer == null)
     {
       Player.m_localPlayer.Message(MessageHud.MessageType.Center, "$msg_missingitem: $item_hammer");
       return;
     }
 
-    ToolEquip.ToggleHammer(usingHammer);
+    ToolEquip.ToggleHammer(bestHammer);
   }
 
   [HarmonyPostfix, HarmonyPatch(typeof(Hud), nameof(Hud.SelectPiece))]
