@@ -161,22 +161,22 @@ public static class Structure
   {
     if (IsAllowedToBuild(Player.m_localPlayer.m_placementGhost))
     {
-      return global::Player.PlacementStatus.Valid;
+      return Player.PlacementStatus.Valid;
     }
 
     // A normal with y above 0.75 is a surface within about 41° of flat.
     if (normal.y > 0.75f)
     {
       // floor
-      return global::Player.PlacementStatus.Valid;
+      return Player.PlacementStatus.Valid;
     }
 
     if (heightmap || piece)
     {
-      return global::Player.PlacementStatus.Valid;
+      return Player.PlacementStatus.Valid;
     }
 
-    return global::Player.PlacementStatus.Invalid;
+    return Player.PlacementStatus.Invalid;
   }
 
   static bool IsAllowedToBuild(GameObject gameObject)
